@@ -1,0 +1,60 @@
+/*
+ * Caches string values under keys joined as service_objectType_id and passes reads, writes and
+ * deletes to the static RedisClusterConnection. Removing without an id instead collects the
+ * matching keys from one connected primary server and deletes them in one call.
+ */
+using QuareVo.Caching.Abstraction;
+using StackExchange.Redis;
+
+namespace QuareVo.Caching.Services;
+
+public class RedisCacheService : ICacheService
+{
+    public async Task<string> GetAsync(string service, string objectType, string id)
+    {
+        // For example, service "auth", type "user" and id "42" give "auth_user_42". SetAsync and
+        // RemoveAsync build the same form, so their entries line up.
+        var key = $"{service}_{objectType}_{id}";
+        return await RedisClusterConnection.StringGetFromCacheAsync(key);
+    }
+
+    public async Task SetAsync(string service, string objectType, string id, string value, TimeSpan expiration)
+    {
+        var key = $"{service}_{objectType}_{id}";
+        await RedisClusterConnection.StringSetAsync(key, value, expiration);
+    }
+
+    public async Task RemoveAsync(string service, string objectType, string id = null)
+    {
+        // A null, empty or whitespace id switches to removing every entry of the object type.
+        if (!string.IsNullOrWhiteSpace(id))
+        {
+            var key = $"{service}_{objectType}_{id}";
+            await RedisClusterConnection.KeyDeleteAsync(key);
+        }
+        else
+        {
+            // The arguments are checked only after this, so a disconnected cache returns without
+            // throwing.
+            if (!await RedisClusterConnection.IsRedisConnectedAsync())
+                return;
+            if (string.IsNullOrWhiteSpace(service)) throw new ArgumentException(nameof(service));
+            if (string.IsNullOrWhiteSpace(objectType)) throw new ArgumentException(nameof(objectType));
+            var serverEndPoint = RedisClusterConnection.Connection!.GetEndPoints()
+                .Select(RedisClusterConnection.Connection.GetServer)
+                .FirstOrDefault(server => server is { IsConnected: true, IsSlave: false });
+
+            if (serverEndPoint is null)
+            {
+                return;
+            }
+
+            // "auth" and "user" give the pattern "auth_user_*".
+            var keys = serverEndPoint
+                .Keys(pattern: $"{service}_{objectType}_*")
+                .ToArray();
+            
+            await RedisClusterConnection.KeyDeleteAsync(keys!);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using FileService.Services;
+using QuareVo.Shared.ApiResults;
+
+namespace FileService.Features;
+
+public class DeleteFileHandler
+{
+    public async Task<ApiResult<object?>> Handle(DeleteFileRequest request,
+        CancellationToken cancellationToken)
+    {
+        var blobStorageService = new BlobStorageService();
+        var success = await blobStorageService.DeleteFileAsync(request.Path, cancellationToken);
+        
+        return new ApiResult<object?>(success, 200, "File deleted successfully", success ? "File deleted successfully" : "Failed to delete file", null, []);
+    }
+}

@@ -1,0 +1,3 @@
+namespace FileService.Features;
+
+public record DeleteFileRequest(string Path);
