@@ -9,6 +9,6 @@ namespace QuareVo.Messaging.Events
     public class BaseEvent
     {
         public Guid Id { get; set; } = Guid.NewGuid();
-        public DateTime CreatedDateTime { get; } = DateTime.UtcNow;
+        public DateTime CreatedDateTime { get; init; } = DateTime.UtcNow;
     }
 }

@@ -13,5 +13,6 @@ namespace QuareVo.Messaging.Events
         public string Name { get; init; } = name;
         public string Email { get; init; } = email;
         public string VerificationCode { get; init; } = verificationCode;
+        public string? Description { get; init; }
     }
 }

@@ -17,7 +17,7 @@ public class UserLoggedInConsumer(UserRepository repository)
 
         if (user == null) return;
 
-        user.LastLogin = context.Message.LastLogin;
+        user.LastLogin = context.Message.CreatedDateTime;
 
         await repository.UpdateUserAsync(user);
     }

@@ -1,6 +1,6 @@
 /*
- * Lowers the owner's workspace count by one but not below zero, so 3 becomes 2 and 0 stays 0. The
- * whole row is then saved back; an unknown owner is ignored.
+ * Hands the deleted workspace's user ids to UserService, which lowers each one's workspace count
+ * by one but not below zero, so 3 becomes 2 and 0 stays 0; unknown ids are ignored.
  */
 using MassTransit;
 using QuareVo.Messaging.Events.Workspace;
@@ -14,12 +14,6 @@ public class WorkspaceDeletedConsumer(UserService.Services.UserService service)
 {
     public async Task Consume(ConsumeContext<WorkspaceDeletedEvent> context)
     {
-        var user = await service.GetUserByIdAsync(context.Message.OwnerId);
-
-        if (user == null) return;
-
-        user.InTotalWorkspaces = Math.Max(user.InTotalWorkspaces - 1, 0);
-
-        await service.UpdateUserAsync(user);
+        await service.DecrementWorkspacesCountAsync(context.Message.UserIds);
     }
 }

@@ -13,6 +13,15 @@ public record GetUserRequest(int Id);
 
 public record GetUserResponse(User? User);
 
+public class GetUserValidator : AbstractValidator<GetUserRequest>
+{
+    public GetUserValidator()
+    {
+        // SERIAL ids start at 1.
+        RuleFor(request => request.Id).GreaterThan(0);
+    }
+}
+
 public class GetUserHandler(UserRepository repository)
 {
     /// <summary>

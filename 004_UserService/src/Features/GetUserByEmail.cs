@@ -12,6 +12,14 @@ namespace UserService.Features;
 
 public record GetUserByEmailRequest(string Email);
 
+public class GetUserByEmailValidator : AbstractValidator<GetUserByEmailRequest>
+{
+    public GetUserByEmailValidator()
+    {
+        RuleFor(request => request.Email).NotEmpty().EmailAddress();
+    }
+}
+
 public class GetUserByEmailHandler(UserRepository repository)
 {
     public async Task<ApiResult<int?>> Handle(
