@@ -8,11 +8,12 @@ public class BlobStorageService
 {
     public async Task<string?> UploadFileAsync(IFormFile file, string path, CancellationToken cancellationToken)
     {
-        const string connectionString = "<azure-storage-connection-string>";
-        const string containerName = "Test-Container";
+        var connectionString = Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING");
+        const string containerName = "test-container";
         
         var blobName = $"{path}/{file.Name}";
         var blobClient = new BlobClient(connectionString, containerName, blobName);
+        await new BlobContainerClient(connectionString, containerName).CreateIfNotExistsAsync(cancellationToken: cancellationToken);
         
         await using var stream = file.OpenReadStream();
         
@@ -23,8 +24,8 @@ public class BlobStorageService
     
     public async Task<bool> DeleteFileAsync(string path, CancellationToken cancellationToken)
     {
-        const string connectionString = "<azure-storage-connection-string>";
-        const string containerName = "Test-Container";
+        var connectionString = Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING");
+        const string containerName = "test-container";
         
         var blobClient = new BlobClient(connectionString, containerName, path);
         

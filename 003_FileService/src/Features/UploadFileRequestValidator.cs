@@ -1,0 +1,13 @@
+using FluentValidation;
+
+namespace FileService.Features;
+
+public class UploadFileRequestValidator : AbstractValidator<UploadFileRequest>
+{
+    public UploadFileRequestValidator()
+    {
+        RuleFor(request => request.File).NotNull().WithMessage("A file is required.")
+            .Must(file => file!.Length > 0).When(request => request.File is not null).WithMessage("The file is empty.");
+        RuleFor(request => request.Path).NotEmpty().WithMessage("A workspace id is required.");
+    }
+}
