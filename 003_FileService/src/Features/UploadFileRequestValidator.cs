@@ -6,8 +6,9 @@ public class UploadFileRequestValidator : AbstractValidator<UploadFileRequest>
 {
     public UploadFileRequestValidator()
     {
-        RuleFor(request => request.File).NotNull().WithMessage("A file is required.")
-            .Must(file => file!.Length > 0).When(request => request.File is not null).WithMessage("The file is empty.");
+        RuleFor(request => request.File).Cascade(CascadeMode.Stop)
+            .NotNull().WithMessage("A file is required.")
+            .Must(file => file!.Length > 0).WithMessage("The file is empty.");
         RuleFor(request => request.Path).NotEmpty().WithMessage("A workspace id is required.");
     }
 }
