@@ -54,7 +54,7 @@ public class RedisCache : IDistributedCache
             if (user is null) continue;
 
             user.InTotalWorkspaces = Math.Max(user.InTotalWorkspaces - 1, 0);
-            await _cache.SetAsync(Service, "user", id.ToString(), JsonSerializer.Serialize(user), Expiration);
+            await SetUserByIdKeyAsync(id, user);
         }
     }
 }
