@@ -30,8 +30,8 @@ if ! up 5672; then
   RABBITMQ_NODE_IP_ADDRESS=127.0.0.1 ERL_EPMD_ADDRESS=127.0.0.1 rabbitmq-server -detached
   wait_for 5672
 fi
-up 10000 || setsid nohup "$STATE/azurite/node_modules/.bin/azurite-blob" --blobHost 127.0.0.1 --blobPort 10000 \
-  --location "$STATE/azurite-data" --skipApiVersionCheck --silent >"$STATE/azurite.log" 2>&1 &
+up 10000 || { setsid nohup "$STATE/azurite/node_modules/.bin/azurite-blob" --blobHost 127.0.0.1 --blobPort 10000 \
+  --location "$STATE/azurite-data" --skipApiVersionCheck --silent >"$STATE/azurite.log" 2>&1 </dev/null & }
 
 export DB_CONNECTION_STRING="${DB_CONNECTION_STRING:-Host=127.0.0.1;Port=5432;Database=postgres;Username=postgres;Password=postgres}"
 export RABBITMQ_HOST="${RABBITMQ_HOST:-127.0.0.1}" RABBITMQ_PORT="${RABBITMQ_PORT:-5672}"
@@ -46,7 +46,7 @@ cat > "$VAULT_SECRETS_FILE" <<JSON
 {"secret/renbenor": {"DB_CONNECTION_STRING": "$DB_CONNECTION_STRING", "RABBITMQ_HOST": "$RABBITMQ_HOST",
  "RABBITMQ_PORT": "$RABBITMQ_PORT", "RABBITMQ_USER": "$RABBITMQ_USER", "RABBITMQ_PASSWORD": "$RABBITMQ_PASSWORD"}}
 JSON
-up 8200 || setsid nohup node "$ROOT/stubs/vault.js" >"$STATE/vault.log" 2>&1 &
+up 8200 || { setsid nohup node "$ROOT/stubs/vault.js" >"$STATE/vault.log" 2>&1 </dev/null & }
 wait_for 10000
 wait_for 8200
 
