@@ -13,9 +13,9 @@ public static class MicroserviceEndpoints
     {
         public static string GetUserById(int id) => $"{AuthService}/api/user/{id}";
         /// <summary>
-        /// The email is inserted into the path unescaped.
+        /// The email is escaped, so it stays one path segment whatever characters it holds.
         /// </summary>
-        public static string GetUserByEmail(string email) => $"{AuthService}/api/user/email/{email}";
+        public static string GetUserByEmail(string email) => $"{AuthService}/api/user/email/{Uri.EscapeDataString(email)}";
     }
 
     public class WorkspaceService
