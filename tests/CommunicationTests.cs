@@ -23,6 +23,7 @@ public class CommunicationTests : IAsyncLifetime
         _server.MapPost("/upload", async (HttpRequest request) => new Item((await request.ReadFormAsync()).Files[0].FileName));
         _server.MapGet("/fail", () => Results.Text("boom", statusCode: 500));
         _server.MapDelete("/fail", () => Results.Text("boom", statusCode: 500));
+        _server.MapDelete("/gone", () => Results.NoContent());
         _server.MapGet("/malformed", () => Results.Text("{not json", "application/json"));
         await _server.StartAsync();
         _url = _server.Urls.First();
@@ -43,6 +44,15 @@ public class CommunicationTests : IAsyncLifetime
         var deleted = await client.DeleteAsync<Item>($"{_url}/item");
         Assert.True(deleted.IsSuccess);
         Assert.Equal("got", deleted.Data!.Name);
+        Assert.True((await client.DeleteAsync<Item>($"{_url}/gone")).IsSuccess);
+    }
+
+    [Fact]
+    public void GetUserByEmail_keeps_the_whole_email_in_the_last_path_segment()
+    {
+        var url = new Uri(MicroserviceEndpoints.UserService.GetUserByEmail("ann#1/x?y@example.com"));
+
+        Assert.Equal("ann#1/x?y@example.com", Uri.UnescapeDataString(url.AbsolutePath.Split("/api/user/email/")[1]));
     }
 
     [Fact]
@@ -53,11 +63,11 @@ public class CommunicationTests : IAsyncLifetime
         var failed = await client.GetAsync<Item>($"{_url}/fail");
         Assert.False(failed.IsSuccess);
         Assert.Equal("boom", failed.Message);
-        Assert.Equal(404, failed.StatusCode);
+        Assert.Equal(500, failed.StatusCode);
 
         var failedDelete = await client.DeleteAsync<Item>($"{_url}/fail");
         Assert.Equal("boom", failedDelete.Message);
-        Assert.Equal(0, failedDelete.StatusCode);
+        Assert.Equal(500, failedDelete.StatusCode);
 
         Assert.Equal(400, (await client.GetAsync<Item>($"{_url}/malformed")).StatusCode);
         var refused = await client.GetAsync<Item>("http://127.0.0.1:1/item");

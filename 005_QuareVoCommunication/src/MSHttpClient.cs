@@ -2,9 +2,9 @@
  * Lets callers make HTTP calls without handling exceptions themselves: each method builds an
  * HttpRequestMessage, sends it through Constants.Http.HttpClient and turns the outcome into an
  * ApiResult. A success status leads to JSON deserialization of the body into the requested type.
- * Any other status reads the body as text and wraps it in an exception result, passing 404 in
- * every method but DeleteAsync. Anything thrown along the way, including cancellation and JSON
- * parse errors, is caught and returned as a result with 400. The class keeps no state of its own,
+ * Any other status reads the body as text and wraps it in an exception result with that status.
+ * Anything thrown along the way, including cancellation and JSON parse errors, is caught and
+ * returned as a result with 400. The class keeps no state of its own,
  * so calls share only that client.
  */
 using QuareVo.Shared.ApiResults;
@@ -41,10 +41,10 @@ public class MSHttpClient
             {
                 // ResponseHeadersRead let SendAsync return before the body arrived, so the body is
                 // read here while the using-scoped response is still open. For example, a 500
-                // reply with body "boom" gives an exception whose message is "boom", with 404
+                // reply with body "boom" gives an exception whose message is "boom", with 500
                 // passed as the code.
                 var res = await response.Content.ReadAsStringAsync(cancellationToken);
-                return ApiResult<T>.FromException(new Exception(res), 404);
+                return ApiResult<T>.FromException(new Exception(res), (int)response.StatusCode);
             }
 
             // parse response, return success and data if the response is successful
@@ -82,10 +82,10 @@ public class MSHttpClient
             // return the response as string in case the response is not successful
             if (!response.IsSuccessStatusCode)
             {
-                // As in GetAsync, the body text becomes the message and 404 is passed, whatever
-                // the failing status was.
+                // As in GetAsync, the body text becomes the message and the failing status is
+                // passed.
                 var res = await response.Content.ReadAsStringAsync(cancellationToken);
-                return ApiResult<TResponse>.FromException(new Exception(res), 404);
+                return ApiResult<TResponse>.FromException(new Exception(res), (int)response.StatusCode);
             }
 
             // parse response, return success and data if the response is successful
@@ -122,7 +122,7 @@ public class MSHttpClient
             if (!response.IsSuccessStatusCode)
             {
                 var res = await response.Content.ReadAsStringAsync(cancellationToken);
-                return ApiResult<TResponse>.FromException(new Exception(res), 404);
+                return ApiResult<TResponse>.FromException(new Exception(res), (int)response.StatusCode);
             }
 
             // parse response, return success and data if the response is successful
@@ -157,7 +157,7 @@ public class MSHttpClient
             if (!response.IsSuccessStatusCode)
             {
                 var res = await response.Content.ReadAsStringAsync(cancellationToken);
-                return ApiResult<TResponse>.FromException(new Exception(res), 404);
+                return ApiResult<TResponse>.FromException(new Exception(res), (int)response.StatusCode);
             }
 
             // parse response, return success and data if the response is successful
@@ -177,8 +177,8 @@ public class MSHttpClient
     /// </summary>
     public async Task<ApiResult<TResponse>> DeleteAsync<TResponse>(string url, CancellationToken cancellationToken = default)
     {
-        // DELETE sends no body, but the reply is still parsed as JSON. A success with an empty
-        // body, such as a 204, therefore ends in the catch as a 400 result.
+        // DELETE sends no body, and a reply is parsed as JSON only when it has one. A success with
+        // an empty body, such as a 204, gives a success without data.
         try
         {
             // build request
@@ -189,11 +189,12 @@ public class MSHttpClient
             // return the response as string in case the response is not successful
             if (!response.IsSuccessStatusCode)
             {
-                // Unlike the other methods, no status code is passed to FromException here, so the
-                // result gets whatever code FromException uses when none is given.
                 var res = await response.Content.ReadAsStringAsync(cancellationToken);
-                return ApiResult<TResponse>.FromException(new Exception(res));
+                return ApiResult<TResponse>.FromException(new Exception(res), (int)response.StatusCode);
             }
+
+            if (response.StatusCode == System.Net.HttpStatusCode.NoContent || response.Content.Headers.ContentLength == 0)
+                return ApiResult<TResponse>.Success(default);
 
             // parse response, return success and data if the response is successful
             var data = await response.Content.ReadFromJsonAsync<TResponse>(cancellationToken);
