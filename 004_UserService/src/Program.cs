@@ -44,9 +44,9 @@ builder.Services.RegisterServices(builder.Configuration);
 // Both JSON files are required, so startup fails if either file for the current environment name
 // is absent.
 builder.Configuration
-    .AddEnvironmentVariables()
     .AddJsonFile($"appsettings.{builder.Environment.EnvironmentName}.json", optional: false)
-	.AddJsonFile($"Validations/{builder.Environment.EnvironmentName}.json", optional: false);
+	.AddJsonFile($"Validations/{builder.Environment.EnvironmentName}.json", optional: false)
+    .AddEnvironmentVariables();
 
 
 // Init
