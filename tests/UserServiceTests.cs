@@ -103,14 +103,28 @@ public class UserServiceTests(WebApplicationFactory<GetUserHandler> factory) : I
     }
 
     [Fact]
-    public async Task WorkspaceCreatedEvent_raises_the_owners_count()
+    public async Task WorkspaceCreatedEvent_raises_the_owners_count_once_per_event_and_the_cache_follows()
     {
         var bus = factory.Services.GetRequiredService<IBus>();
         var user = await InsertUserAsync(workspaces: 2);
+        await _client.GetAsync($"/GetUser/{user.Id}");
+        await Task.Delay(500);
 
-        await bus.Publish(new WorkspaceCreatedEvent(10, user.Id));
+        await Task.WhenAll(bus.Publish(new WorkspaceCreatedEvent(10, user.Id)), bus.Publish(new WorkspaceCreatedEvent(11, user.Id)));
 
-        Assert.NotNull(await WaitForUserAsync("SELECT * FROM Users WHERE Id = @Id", new { user.Id }, u => u.InTotalWorkspaces == 3));
+        Assert.NotNull(await WaitForUserAsync("SELECT * FROM Users WHERE Id = @Id", new { user.Id }, u => u.InTotalWorkspaces == 4));
+        var body = await _client.GetFromJsonAsync<ApiResult<GetUserResponse>>($"/GetUser/{user.Id}");
+        Assert.Equal(4, body!.Data!.User!.InTotalWorkspaces);
+    }
+
+    [Fact]
+    public async Task UserService_throws_when_an_update_finds_no_row()
+    {
+        using var scope = factory.Services.CreateScope();
+        var service = scope.ServiceProvider.GetRequiredService<UserService.Services.UserService>();
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            service.UpdateUserAsync(new User { Id = -1, Name = "Nobody", Email = $"{Guid.NewGuid():N}@example.com" }));
     }
 
     [Fact]

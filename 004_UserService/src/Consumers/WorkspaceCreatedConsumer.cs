@@ -1,6 +1,6 @@
 /*
- * Adds one to the owner's workspace count by reading the user, incrementing the count in memory
- * and saving every column back; an unknown owner is ignored.
+ * Has UserService add one to the owner's workspace count in the database; an unknown owner is
+ * ignored.
  */
 using MassTransit;
 using QuareVo.Messaging.Events.Workspace;
@@ -14,12 +14,6 @@ public class WorkspaceCreatedConsumer(UserService.Services.UserService service)
 {
     public async Task Consume(ConsumeContext<WorkspaceCreatedEvent> context)
     {
-        var user = await service.GetUserByIdAsync(context.Message.OwnerId);
-
-        if (user == null) return;
-
-        user.InTotalWorkspaces += 1;
-
-        await service.UpdateUserAsync(user);
+        await service.IncrementWorkspacesCountAsync(context.Message.OwnerId);
     }
 }

@@ -146,7 +146,7 @@ public class UserRepository(DapperContext context, PassGenerator passGenerator, 
 	public async Task<bool> UpdateUserAsync(User user, CancellationToken? cancellationToken = null)
 	{
 		// Every listed column is overwritten from the passed object, so callers pass a fully
-		// loaded user, as the consumers do after reading it.
+		// loaded user, as UserLoggedInConsumer does after reading it.
 		var sql = $@"
 			UPDATE Users SET
 				Name = @Name,
@@ -187,6 +187,27 @@ public class UserRepository(DapperContext context, PassGenerator passGenerator, 
 		});
 
 		return result;
+	}
+
+	/// <summary>
+	/// Adds one in a single statement, so concurrent events each count, then drops the cached row
+	/// so that the next read takes the new count from the database.
+	/// </summary>
+	public async Task<bool> IncrementWorkspaceCountAsync(int userId)
+	{
+		const string sql = """
+			UPDATE Users 
+			SET InTotalWorkspaces = InTotalWorkspaces + 1, 
+				UpdatedAt = CURRENT_TIMESTAMP 
+			WHERE Id = @Id;
+		""";
+
+		using var connection = await context.CreateConnectionAsync();
+		int affectedRows = await connection.ExecuteAsync(sql, new { Id = userId });
+
+		await cache.RemoveUsersWorkspacesCountByIdsAsync([userId]);
+
+		return affectedRows == 1;
 	}
 
 	/// <summary>

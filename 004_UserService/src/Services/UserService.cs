@@ -1,6 +1,7 @@
 /*
  * Wraps UserRepository calls in loops that try again, with no delay, up to ten passes, when an
- * e-mail lookup finds nothing or a write reports no matching row.
+ * e-mail lookup finds nothing or a write reports no matching row; a write that fails all ten
+ * throws.
  */
 using UserService.Persistence;
 
@@ -51,10 +52,12 @@ public class UserService(UserRepository repository)
 		while (tries > 0)
 		{
 			if (await repository.CreateUserAsync(user))
-				break;
+				return;
 			else
 				tries--;
 		}
+
+		throw new InvalidOperationException($"User {user.Id} was not saved after ten tries.");
 	}
 
 	public async Task UpdateUserAsync(User user)
@@ -64,11 +67,15 @@ public class UserService(UserRepository repository)
 		while (tries > 0)
 		{
 			if (await repository.UpdateUserAsync(user))
-				break;
+				return;
 			else
 				tries--;
 		}
+
+		throw new InvalidOperationException($"User {user.Id} was not saved after ten tries.");
 	}
+
+	public Task<bool> IncrementWorkspacesCountAsync(int userId) => repository.IncrementWorkspaceCountAsync(userId);
 
 	public async Task<bool> DecrementWorkspacesCountAsync(IEnumerable<int> userIds)
 	{
