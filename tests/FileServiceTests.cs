@@ -30,7 +30,7 @@ public class FileServiceTests(WebApplicationFactory<UploadFileHandler> factory) 
     {
         var path = await UploadAsync("hello");
 
-        Assert.StartsWith("7/notes.txt", path);
+        Assert.Equal("7/notes.txt", path);
         Assert.Equal("hello", (await Blob(path).DownloadContentAsync()).Value.Content.ToString());
 
         var refused = await _client.PostAsync("api/workspace/7/files", new MultipartFormDataContent { { new StringContent("x"), "note" } });

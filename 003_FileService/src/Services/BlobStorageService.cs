@@ -11,7 +11,7 @@ public class BlobStorageService
         var connectionString = Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING");
         const string containerName = "test-container";
         
-        var blobName = $"{path}/{file.Name}";
+        var blobName = path;
         var blobClient = new BlobClient(connectionString, containerName, blobName);
         await new BlobContainerClient(connectionString, containerName).CreateIfNotExistsAsync(cancellationToken: cancellationToken);
         
