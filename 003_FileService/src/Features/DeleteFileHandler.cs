@@ -11,6 +11,6 @@ public class DeleteFileHandler
         var blobStorageService = new BlobStorageService();
         var success = await blobStorageService.DeleteFileAsync(request.Path, cancellationToken);
         
-        return new ApiResult<object?>(success, 200, "File deleted successfully", success ? "File deleted successfully" : "Failed to delete file", null, []);
+        return new ApiResult<object?>(success, success ? 200 : 404, success ? "File deleted successfully" : "Failed to delete file", success ? "File deleted successfully" : "Failed to delete file", null, []);
     }
 }
