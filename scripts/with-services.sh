@@ -25,7 +25,16 @@ if ! up 5432; then
   wait_for 5432
   su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'postgres';\""
 fi
-up 6379 || redis-server --bind 127.0.0.1 --port 6379 --save '' --daemonize yes >/dev/null
+# Redis runs as a cluster of three primaries, as RedisClusterConnection is named for.
+if ! up 7001; then
+  for port in 7001 7002 7003; do
+    mkdir -p "$STATE/redis-$port" && rm -f "$STATE/redis-$port/nodes.conf"
+    (cd "$STATE/redis-$port" && redis-server --bind 127.0.0.1 --port "$port" --cluster-enabled yes --save '' --daemonize yes >/dev/null)
+    wait_for "$port"
+  done
+  redis-cli --cluster create 127.0.0.1:7001 127.0.0.1:7002 127.0.0.1:7003 --cluster-replicas 0 --cluster-yes >/dev/null
+  until redis-cli -p 7001 cluster info | grep -q cluster_state:ok; do sleep 1; done
+fi
 if ! up 5672; then
   RABBITMQ_NODE_IP_ADDRESS=127.0.0.1 ERL_EPMD_ADDRESS=127.0.0.1 rabbitmq-server -detached
   wait_for 5672
@@ -36,7 +45,7 @@ up 10000 || { setsid nohup "$STATE/azurite/node_modules/.bin/azurite-blob" --blo
 export DB_CONNECTION_STRING="${DB_CONNECTION_STRING:-Host=127.0.0.1;Port=5432;Database=postgres;Username=postgres;Password=postgres}"
 export RABBITMQ_HOST="${RABBITMQ_HOST:-127.0.0.1}" RABBITMQ_PORT="${RABBITMQ_PORT:-5672}"
 export RABBITMQ_USER="${RABBITMQ_USER:-guest}" RABBITMQ_PASSWORD="${RABBITMQ_PASSWORD:-guest}"
-export REDIS_CONNECTION_STRING="${REDIS_CONNECTION_STRING:-127.0.0.1:6379}"
+export REDIS_CONNECTION_STRING="${REDIS_CONNECTION_STRING:-127.0.0.1:7001,127.0.0.1:7002,127.0.0.1:7003}"
 export AZURE_STORAGE_CONNECTION_STRING="${AZURE_STORAGE_CONNECTION_STRING:-UseDevelopmentStorage=true}"
 export VAULT_ADDR="${VAULT_ADDR:-http://127.0.0.1:8200}" VAULT_TOKEN="${VAULT_TOKEN:-local-dev-token}"
 

@@ -14,6 +14,7 @@ public class CachingTests
         await cache.SetAsync("test", type, "1", "one", TimeSpan.FromMinutes(1));
         await cache.SetAsync("test", type, "2", "two", TimeSpan.FromMinutes(1));
         await cache.SetAsync("test", "other", "1", "kept", TimeSpan.FromMinutes(1));
+        for (var i = 3; i < 10; i++) await cache.SetAsync("test", type, $"{i}", "more", TimeSpan.FromMinutes(1));
         Assert.Equal("one", await cache.GetAsync("test", type, "1"));
 
         await cache.RemoveAsync("test", type, "1");
@@ -21,7 +22,7 @@ public class CachingTests
         Assert.Equal("two", await cache.GetAsync("test", type, "2"));
 
         await cache.RemoveAsync("test", type);
-        Assert.Null(await cache.GetAsync("test", type, "2"));
+        for (var i = 2; i < 10; i++) Assert.Null(await cache.GetAsync("test", type, $"{i}"));
         Assert.Equal("kept", await cache.GetAsync("test", "other", "1"));
     }
 }

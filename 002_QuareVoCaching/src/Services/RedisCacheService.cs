@@ -1,7 +1,8 @@
 /*
  * Caches string values under keys joined as service_objectType_id and passes reads, writes and
  * deletes to the static RedisClusterConnection. Removing without an id instead collects the
- * matching keys from one connected primary server and deletes them in one call.
+ * matching keys from every connected primary server and deletes them one by one, as a cluster
+ * refuses one delete of keys in different slots.
  */
 using QuareVo.Caching.Abstraction;
 using StackExchange.Redis;
@@ -40,21 +41,21 @@ public class RedisCacheService : ICacheService
                 return;
             if (string.IsNullOrWhiteSpace(service)) throw new ArgumentException(nameof(service));
             if (string.IsNullOrWhiteSpace(objectType)) throw new ArgumentException(nameof(objectType));
-            var serverEndPoint = RedisClusterConnection.Connection!.GetEndPoints()
+            var serverEndPoints = RedisClusterConnection.Connection!.GetEndPoints()
                 .Select(RedisClusterConnection.Connection.GetServer)
-                .FirstOrDefault(server => server is { IsConnected: true, IsSlave: false });
+                .Where(server => server is { IsConnected: true, IsSlave: false });
 
-            if (serverEndPoint is null)
+            if (!serverEndPoints.Any())
             {
                 return;
             }
 
             // "auth" and "user" give the pattern "auth_user_*".
-            var keys = serverEndPoint
-                .Keys(pattern: $"{service}_{objectType}_*")
+            var keys = serverEndPoints
+                .SelectMany(server => server.Keys(pattern: $"{service}_{objectType}_*"))
                 .ToArray();
             
-            await RedisClusterConnection.KeyDeleteAsync(keys!);
+            await Task.WhenAll(keys.Select(key => RedisClusterConnection.KeyDeleteAsync(key!)));
         }
     }
 }
