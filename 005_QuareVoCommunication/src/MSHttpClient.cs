@@ -4,8 +4,8 @@
  * ApiResult. A success status leads to JSON deserialization of the body into the requested type.
  * Any other status reads the body as text and wraps it in an exception result with that status.
  * Anything thrown along the way, including cancellation and JSON parse errors, is caught and
- * returned as a result with 400. The class keeps no state of its own,
- * so calls share only that client.
+ * returned as a result with 400. The class keeps no state of its own, so calls share only that
+ * client.
  */
 using QuareVo.Shared.ApiResults;
 using System.Net.Http.Json;

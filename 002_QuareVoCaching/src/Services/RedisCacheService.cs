@@ -43,7 +43,8 @@ public class RedisCacheService : ICacheService
             if (string.IsNullOrWhiteSpace(objectType)) throw new ArgumentException(nameof(objectType));
             var serverEndPoints = RedisClusterConnection.Connection!.GetEndPoints()
                 .Select(RedisClusterConnection.Connection.GetServer)
-                .Where(server => server is { IsConnected: true, IsSlave: false });
+                .Where(server => server is { IsConnected: true, IsSlave: false })
+                .ToArray();
 
             if (!serverEndPoints.Any())
             {

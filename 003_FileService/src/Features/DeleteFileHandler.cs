@@ -11,6 +11,8 @@ public class DeleteFileHandler
         var blobStorageService = new BlobStorageService();
         var success = await blobStorageService.DeleteFileAsync(request.Path, cancellationToken);
         
-        return new ApiResult<object?>(success, success ? 200 : 404, success ? "File deleted successfully" : "Failed to delete file", success ? "File deleted successfully" : "Failed to delete file", null, []);
+        var message = success ? "File deleted successfully" : "Failed to delete file";
+        
+        return new ApiResult<object?>(success, success ? 200 : 404, message, message, null, []);
     }
 }
