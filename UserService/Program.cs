@@ -18,15 +18,15 @@ builder.Services.AddCors(options =>
 {
 	options.AddPolicy("AllowLocalhost", policy =>
 	{
-		string? reportUrl;
+		string? allowedOrigin;
 		// Inside a container the allowed origin is the UserService host name; elsewhere it is
 		// localhost on port 8000.
 		if (Environment.GetEnvironmentVariable("DOTNET_RUNNING_IN_CONTAINER") == "true")
-			reportUrl = "http://UserService:80";
+			allowedOrigin = "http://UserService:80";
 		else
-			reportUrl = "http://localhost:8000";
+			allowedOrigin = "http://localhost:8000";
 
-		policy.WithOrigins(reportUrl)
+		policy.WithOrigins(allowedOrigin)
 			  .AllowAnyHeader()
 			  .AllowAnyMethod();
 	});

@@ -41,18 +41,18 @@ public class RedisCacheService : ICacheService
                 return;
             if (string.IsNullOrWhiteSpace(service)) throw new ArgumentException(nameof(service));
             if (string.IsNullOrWhiteSpace(objectType)) throw new ArgumentException(nameof(objectType));
-            var serverEndPoints = RedisClusterConnection.Connection!.GetEndPoints()
+            var servers = RedisClusterConnection.Connection!.GetEndPoints()
                 .Select(RedisClusterConnection.Connection.GetServer)
                 .Where(server => server is { IsConnected: true, IsSlave: false })
                 .ToArray();
 
-            if (!serverEndPoints.Any())
+            if (!servers.Any())
             {
                 return;
             }
 
             // "auth" and "user" give the pattern "auth_user_*".
-            var keys = serverEndPoints
+            var keys = servers
                 .SelectMany(server => server.Keys(pattern: $"{service}_{objectType}_*"))
                 .ToArray();
             

@@ -23,8 +23,8 @@ public class DapperContext
 		{
 			while (tries > 0)
 			{
-				var vault_package = await VaultClient.GetSecretAsync("secret/renbenor/");
-				connectionString = vault_package.data.data.DB_CONNECTION_STRING;
+				var vaultPackage = await VaultClient.GetSecretAsync("secret/renbenor/");
+				connectionString = vaultPackage.data.data.DB_CONNECTION_STRING;
 
 				if (!string.IsNullOrEmpty(connectionString))
 				{

@@ -21,10 +21,10 @@ public static class MassTransitExtensions
       {
          busConfigurator.SetKebabCaseEndpointNameFormatter();
          busConfigurator.AddConsumers(assembly);
-         busConfigurator.UsingRabbitMq((context, busFactortConfigurator) =>
+         busConfigurator.UsingRabbitMq((context, busFactoryConfigurator) =>
          {
-            busFactortConfigurator.Host(rabbitMqHost);
-            busFactortConfigurator.ConfigureEndpoints(context);
+            busFactoryConfigurator.Host(rabbitMqHost);
+            busFactoryConfigurator.ConfigureEndpoints(context);
          });
       });
    }
