@@ -11,8 +11,7 @@ public class BlobStorageService
         var connectionString = Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING");
         const string containerName = "test-container";
         
-        var blobName = path;
-        var blobClient = new BlobClient(connectionString, containerName, blobName);
+        var blobClient = new BlobClient(connectionString, containerName, path);
         await new BlobContainerClient(connectionString, containerName).CreateIfNotExistsAsync(cancellationToken: cancellationToken);
         
         await using var stream = file.OpenReadStream();
@@ -29,8 +28,6 @@ public class BlobStorageService
         
         var blobClient = new BlobClient(connectionString, containerName, path);
         
-        var success = await blobClient.DeleteIfExistsAsync(DeleteSnapshotsOption.IncludeSnapshots, cancellationToken: cancellationToken);
-        
-        return success;
+        return await blobClient.DeleteIfExistsAsync(DeleteSnapshotsOption.IncludeSnapshots, cancellationToken: cancellationToken);
     }
 }

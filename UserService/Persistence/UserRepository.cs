@@ -218,7 +218,7 @@ public class UserRepository(DapperContext context, PassGenerator passGenerator, 
 		IEnumerable<int> userIds,
 		CancellationToken cancellationToken = default)
 	{
-		// 1. Подготовка уникальных ID и операции с кэшем
+		// Подготовка уникальных ID и операции с кэшем
 		var uniqueUserIds = userIds.Distinct().ToList();
 
 		await Task.WhenAll(
