@@ -56,7 +56,7 @@ public class RedisCacheService : ICacheService
                 .SelectMany(server => server.Keys(pattern: $"{service}_{objectType}_*"))
                 .ToArray();
             
-            await Task.WhenAll(keys.Select(key => RedisClusterConnection.KeyDeleteAsync(key!)));
+            await Task.WhenAll(keys.Select(key => RedisClusterConnection.KeyDeleteAsync(key)));
         }
     }
 }

@@ -28,9 +28,7 @@ public static class RedisClusterConnection
     public static Task<bool> StringSetAsync(string key, string value, TimeSpan expiration) =>
         Database.StringSetAsync(key, value, expiration);
 
-    public static Task<bool> KeyDeleteAsync(string key) => Database.KeyDeleteAsync(key);
-
-    public static Task<long> KeyDeleteAsync(RedisKey[] keys) => Database.KeyDeleteAsync(keys);
+    public static Task<bool> KeyDeleteAsync(RedisKey key) => Database.KeyDeleteAsync(key);
 
     public static Task<bool> IsRedisConnectedAsync() => Task.FromResult(LazyConnection.Value.IsConnected);
 
